@@ -19,14 +19,7 @@ namespace ReadCanadianFedCorpsXml
                 File.WriteAllText(Path.Combine(Root, "in", name), xml);
             }
             string[] args = { Path.Combine(Root, "in"), Out };
-            try
-            {
-                Assembly.Load("ReadCanadianFedCorpsXml").EntryPoint.Invoke(null, new object[] { args });
-            }
-            catch (TargetInvocationException e)
-            {
-                throw e.InnerException;
-            }
+            Assembly.Load("ReadCanadianFedCorpsXml").EntryPoint.Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { args }, null);
         }
 
         string[] Files(string folder)
