@@ -56,9 +56,9 @@ namespace ReadCanadianFedCorpsXml
 
                 foreach(DataRow row in dt.Rows)
                 {
-                    // Values are written unescaped, so a tab or newline inside a field shifts
-                    // columns or splits the row.
-                    sw.WriteLine(string.Join("\t", row.ItemArray));
+                    // Backslash, tab and line breaks inside a field are escaped as \\, \t, \n and \r,
+                    // so each row stays on one line with its columns in place.
+                    sw.WriteLine(string.Join("\t", row.ItemArray.Select(v => v.ToString().Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"))));
                 }
 
                 sw.Flush();

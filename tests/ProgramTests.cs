@@ -30,11 +30,11 @@ namespace ReadCanadianFedCorpsXml
         [Fact]
         public void WritesEachFilesTablesIntoItsOwnFolder()
         {
-            Run(("corps.xml", "<corps><corp id=\"1\"><name>Acme</name><address><city>Ottawa</city></address></corp><corp id=\"2\"><name>Beta</name></corp></corps>"),
+            Run(("corps.xml", "<corps><corp id=\"1\"><name>Acme</name><address><city>Ottawa</city></address></corp><corp id=\"2\"><name>Be\\ta\tCo\nLtd</name></corp></corps>"),
                 ("codes.2020.xml", "<codes><code><key>1</key><text>Active</text></code></codes>"));
 
             Assert.Equal(new[] { "address.txt", "corp.txt" }, Files("corps"));
-            Assert.Equal(new[] { "name\tcorp_Id\tid", "Acme\t0\t1", "Beta\t1\t2" }, File.ReadAllLines(Path.Combine(Out, "corps", "corp.txt")));
+            Assert.Equal(new[] { "name\tcorp_Id\tid", "Acme\t0\t1", "Be\\\\ta\\tCo\\nLtd\t1\t2" }, File.ReadAllLines(Path.Combine(Out, "corps", "corp.txt")));
             Assert.Equal(new[] { "city\tcorp_Id", "Ottawa\t0" }, File.ReadAllLines(Path.Combine(Out, "corps", "address.txt")));
             Assert.Equal(new[] { "code.txt" }, Files("codes"));
             Assert.Equal(new[] { "key\ttext", "1\tActive" }, File.ReadAllLines(Path.Combine(Out, "codes", "code.txt")));
