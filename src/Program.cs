@@ -14,9 +14,9 @@ namespace ReadCanadianFedCorpsXml
         {
             DataSet ds = new DataSet();
 
-            string[] folders = Directory.GetFiles(args[0]);
+            string[] files = Directory.GetFiles(args[0]);
 
-            foreach(string f in folders)
+            foreach(string f in files)
             {
                 FileInfo fi = new FileInfo(f);
                 // Text before the first dot names the output subfolder, so "corp.2020.xml" and
